@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class ArrowDespawn : MonoBehaviour
+{
+    // Start is called before the first frame update
+    private void Start() { }
+
+    // Update is called once per frame
+    private void Update() { }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace Crafting
+{
+    public class CraftingHammer : Weapon {}
+}

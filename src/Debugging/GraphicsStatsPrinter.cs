@@ -1,0 +1,12 @@
+using UnityEngine;
+
+using UnityEngine.UI;
+
+namespace Debugging
+{
+    public class GraphicsStatsPrinter : MonoBehaviour
+    {
+        [SerializeField] private Text drawCallText;
+        [SerializeField] private Text setPassText;
+    }
+}

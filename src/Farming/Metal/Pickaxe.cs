@@ -1,0 +1,4 @@
+namespace Farming.Metal
+{
+    public class Pickaxe : FarmingTool<Vein> { }
+}

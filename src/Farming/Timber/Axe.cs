@@ -1,0 +1,8 @@
+using UnityEngine;
+
+using Interaction;
+
+namespace Farming.Timber
+{
+    public class Axe : FarmingTool<WoodTree> { }
+}

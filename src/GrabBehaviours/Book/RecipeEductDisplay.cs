@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace GrabBehaviours.Book
+{
+    public class RecipeEductDisplay : MonoBehaviour
+    {
+    }
+}

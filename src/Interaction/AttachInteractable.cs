@@ -1,0 +1,55 @@
+using UnityEngine;
+using UnityEngine.XR.Interaction.Toolkit;
+
+namespace Interaction
+{
+  [DisallowMultipleComponent]
+  [RequireComponent(typeof(Rigidbody))]
+  public class AttachInteractable : XRBaseInteractable
+  {
+    #region Fields
+
+    [Tooltip("If Variable Attach is found in children, this will be overwritten.")]
+    [SerializeField]
+    Transform attachTransform;
+    Attach.VariableAttach variableAttach;
+
+    public Rigidbody Rigidbody { get; private set; }
+    public Transform AttachTransform => attachTransform;
+
+    #endregion
+    #region Methods
+
+    protected override void Awake()
+    {
+      base.Awake();
+      Rigidbody = GetComponent<Rigidbody>();
+      variableAttach = GetComponentInChildren<Attach.VariableAttach>();
+      if (variableAttach)
+      {
+        variableAttach.InitializeTransform();
+        attachTransform = variableAttach.Transform;
+        colliders.Clear();
+        colliders.AddRange(variableAttach.GetComponentsInChildren<Collider>());
+      }
+    }
+
+    protected override void OnSelectEntering(SelectEnterEventArgs args)
+    {
+      base.OnSelectEntering(args);
+      Align(args.interactor);
+    }
+
+    public void AlignGlobal(XRBaseInteractor interactor)
+    {
+      if (variableAttach && interactor is HandInteractor hand) variableAttach.AlignDefault(hand);
+    }
+
+    protected void Align(XRBaseInteractor interactor)
+    {
+      if (variableAttach && interactor is HandInteractor hand) variableAttach.Align(hand);
+    }
+
+    #endregion
+  }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace Utility {
+    public class DontDestroyOnLoad : MonoBehaviour {
+        private void Awake() => DontDestroyOnLoad(gameObject);
+    }
+}

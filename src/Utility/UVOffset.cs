@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace Utility {
+    [RequireComponent(typeof(MeshFilter))]
+    public class UVOffset : MonoBehaviour {
+    }
+}
