@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using LiteDB;
 using Persistence;
-using Persistence.WorldState;
+using static Persistence.WorldState;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.Events;

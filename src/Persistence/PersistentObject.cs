@@ -58,6 +58,13 @@ namespace Persistence {
                 component.InitWithoutPersistableData();
         }
 
+        public void Initialize(WorldState.ObjectInfo info) {
+            Debug.Assert(Id != null && instances.ContainsKey(Id));
+            var components = GetComponentsInChildren<IPersistableComponent>();
+            for (var i = 0; i < components.Length; i++)
+                components[i].InitFromPersistableData(info.ComponentData[i]);
+        }
+
         public BsonDocument[] CollectComponentData() {
             return GetComponentsInChildren<IPersistableComponent>().Select(c => {
                 var data = new BsonDocument();

@@ -2,7 +2,7 @@ using System;
 using Interaction;
 using LiteDB;
 using Persistence;
-using Persistence.WorldState;
+using static Persistence.WorldState;
 using Pooling;
 using UnityEngine;
 

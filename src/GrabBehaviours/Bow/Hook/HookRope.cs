@@ -2,7 +2,7 @@ using UnityEngine;
 
 using LiteDB;
 using Persistence;
-using Persistence.WorldState;
+using static Persistence.WorldState;
 
 using Interaction;
 
