@@ -37,15 +37,14 @@ namespace Persistence
       #region Constructors
 
       [BsonCtor]
-      public ObjectInfo(ObjectId _id, string name, string assetGuid, BsonDocument position, BsonDocument rotation, BsonArray componentData, string path)
+      public ObjectInfo(ObjectId id, string name, string assetGuid, Position position, Rotation rotation, BsonDocument[] componentData, string path)
       {
-        var mapper = BsonMapper.Global;
-        Id = _id;
+        Id = id;
         Name = name;
         AssetGuid = assetGuid;
-        Position = mapper.Deserialize<Position>(position);
-        Rotation = mapper.Deserialize<Rotation>(rotation);
-        ComponentData = componentData.Select(c => c.AsDocument).ToArray();
+        Position = position;
+        Rotation = rotation;
+        ComponentData = componentData;
         Path = path;
       }
 

@@ -75,8 +75,8 @@ namespace GrabBehaviours.Bow.Hook
         {
             BsonMapper m = BsonMapper.Global;
 
-            data["startPosition"] = m.Serialize(startPosition);
-            data["endPosition"] = m.Serialize(endPosition);
+            data["startPosition"] = m.Serialize((Position) startPosition);
+            data["endPosition"] = m.Serialize((Position) endPosition);
             data["isSetup"] = isSetup;
         }
 
