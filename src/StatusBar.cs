@@ -45,7 +45,7 @@ public class StatusBar : MonoBehaviour {
 	private void DrawMeter( float percent, Color foreground, int y ) {
 		var lit = Mathf.CeilToInt( this.horizontalResolution * percent );
 		for (var x = 0; x < this.horizontalResolution; x++) {
-			this.texture.SetPixel( x, y, x <= lit ? foreground : this.backgroundColor );
+			this.texture.SetPixel( x, y, x < lit ? foreground : this.backgroundColor );
 		}
 	}
 
