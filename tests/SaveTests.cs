@@ -137,6 +137,20 @@ public class SaveTests : SceneTest
     }
 
     [Fact]
+    public void SecondActivateSaveIsRefusedWhileOneIsActive()
+    {
+        Engine.Build(() => new GameObject("Save Manager", typeof(SaveManager)));
+        var warnings = 0;
+        Application.logMessageReceived += (message, stackTrace, type) => warnings += type == LogType.Warning ? 1 : 0;
+
+        SaveManager.Instance.ActivateSave(0);
+        SaveManager.Instance.ActivateSave(1);
+
+        Assert.Equal(0, SaveManager.Instance.ActiveSave.Index);
+        Assert.Equal(1, warnings);
+    }
+
+    [Fact]
     public void PlayerDeathDropsTheSaveAndReturnsToTitle()
     {
         PlayerPrefab.AddComponent<PlayerDeath>();
