@@ -180,6 +180,8 @@ namespace Crafting.Smelting
             if (data.TryGetValue("smeltingOre", out BsonValue smeltingOre))
             {
                 currentOre = PersistentObject.GetInstance<Ore>(smeltingOre);
+                currentProduct = products
+                    .FirstOrDefault(reference => reference.Educt.AssetGuid == currentOre.AssetGuid);
                 smeltingProgress = (float)data["smeltingProgress"].AsDouble;
             }
 
