@@ -23,7 +23,7 @@ namespace Interaction
         public GrabBehaviour Behaviour { get; private set; }
 
 
-        public string AssetGuid => PersistentObject.AssetGuid;
+        public string AssetGuid => (PersistentObject ? PersistentObject : GetComponent<PersistentObject>()).AssetGuid;
 
         public ObjectId Id => PersistentObject.Id;
 
