@@ -123,7 +123,9 @@ public class Book : GrabBehaviour, IPersistableComponent {
 
 	public void InitFromPersistableData(in BsonDocument data)
 	{
+		SetPagePairActive(false);
 		pageIndex = data["pageIndex"];
+		SetPagePairActive(true);
 		if (data["isOpen"])
 			Open();
 	}
