@@ -21,27 +21,22 @@ public class InteractionTests : SceneTest
     // A hand as the rig has it: a trigger to reach with, a physics collider and a poser's joint.
     private static HandInteractor Hand(Vector3 position, bool right = false)
     {
-        var go = Make(right ? "Right" : "Left", position, typeof(ConfigurableJoint), typeof(SphereCollider), typeof(BoxCollider),
-            typeof(PersistentObject), typeof(HandInteractor));
-        go.GetComponent<SphereCollider>().isTrigger = true;
-        foreach (var action in new[] { "positionAction", "rotationAction", "isTrackedAction" })
-            go.GetComponent<HandPoser>().Set(action, new InputActionProperty(new InputAction()));
-        return go.GetComponent<HandInteractor>().Set("physicsCollider", go.GetComponent<BoxCollider>()).Set("isRightHand", right);
+        var hand = Hand(right);
+        hand.transform.position = position;
+        hand.GetComponent<Rigidbody>().isKinematic = true;
+        hand.gameObject.AddComponent<PersistentObject>();
+        return hand.Set("physicsCollider", hand.gameObject.AddComponent<BoxCollider>());
     }
 
     private static Movement Player(Vector3 position, params HandInteractor[] hands)
     {
-        var go = Make("Player", position, typeof(HingeJoint), typeof(Movement));
-        foreach (var action in new[] { "moveAction", "sprintAction", "turnAction" })
-            go.GetComponent<VelocityMoveProvider>().Set(action, InputActionReference.Create(new InputAction()));
-        go.GetComponent<JumpProvider>().Set("jumpActionProperty", new InputActionProperty(new InputAction()));
+        var go = Make("Player", position, typeof(Movement));
         foreach (var hand in hands)
         {
             hand.transform.SetParent(go.transform, true);
             hand.GetComponent<ConfigurableJoint>().connectedBody = go.GetComponent<Rigidbody>();
         }
-        return go.GetComponent<Movement>().Set("hinge", go.GetComponent<HingeJoint>())
-            .Set("head", Child(go, "Head", typeof(HeadPoser)).GetComponent<HeadPoser>()).Set("body", Child(go, "Body").transform);
+        return Rig(go);
     }
 
     private GameObject Socket(string guid, Vector3 position, Type type)

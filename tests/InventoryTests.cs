@@ -20,16 +20,10 @@ public class InventoryTests : SceneTest
 
     private static GameObject Item(string guid) => Prefab(guid, typeof(SphereCollider), typeof(MeshRenderer), typeof(GrabInteractable));
 
-    private static HandInteractor Hand()
+    private static HandInteractor GrippingHand()
     {
         HandInteractor hand = null;
-        Engine.Build(() =>
-        {
-            hand = new GameObject("Hand", typeof(SphereCollider), typeof(ConfigurableJoint), typeof(HandInteractor)).GetComponent<HandInteractor>();
-            hand.GetComponent<SphereCollider>().isTrigger = true;
-            foreach (var action in new[] { "positionAction", "rotationAction", "isTrackedAction" })
-                hand.GetComponent<HandPoser>().Set(action, new InputActionProperty(new InputAction()));
-        });
+        Engine.Build(() => hand = Hand());
         hand.isSelectActive = true;
         return hand;
     }
@@ -52,7 +46,7 @@ public class InventoryTests : SceneTest
         Assert.Single(Object.FindObjectsOfType<GrabInteractable>());
 
         var held = socket.selectTarget;
-        var hand = Hand();
+        var hand = GrippingHand();
         Engine.Step();
 
         Assert.Same(held, hand.selectTarget);
@@ -99,7 +93,7 @@ public class InventoryTests : SceneTest
         Assert.Same(holster, backpack.selectingInteractor);
         Assert.False(slot.gameObject.activeInHierarchy);
         Assert.False(stone.GetComponent<MeshRenderer>().enabled);
-        var hand = Hand();
+        var hand = GrippingHand();
         Assert.False(stone.IsSelectableBy(hand));
 
         Engine.Step();

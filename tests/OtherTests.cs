@@ -18,18 +18,6 @@ public class OtherTests : SceneTest
 
     private static InputActionProperty Property(InputAction action = null) => new InputActionProperty(action ?? new InputAction());
 
-    // A hand of the rig, with a small grab trigger; build it inside Engine.Build.
-    private static HandInteractor Hand(bool right = false, InputAction position = null, InputAction rotation = null)
-    {
-        var hand = new GameObject("Hand", typeof(ConfigurableJoint), typeof(SphereCollider), typeof(HandInteractor));
-        hand.GetComponent<HandPoser>().Set("positionAction", Property(position)).Set("rotationAction", Property(rotation))
-            .Set("isTrackedAction", Property());
-        hand.GetComponent<SphereCollider>().isTrigger = true;
-        hand.GetComponent<SphereCollider>().radius = 0.1f;
-        hand.GetComponent<Rigidbody>().useGravity = false;
-        return hand.GetComponent<HandInteractor>().Set("isRightHand", right);
-    }
-
     // The player on the ground: rig, locomotion, jump, hinge, tracked head and body.
     private Movement Player()
     {
@@ -39,17 +27,10 @@ public class OtherTests : SceneTest
             var ground = new GameObject("Ground", typeof(BoxCollider)) { layer = 3 };
             ground.transform.position = new Vector3(0, -0.5f, 0);
             ground.GetComponent<BoxCollider>().size = new Vector3(20, 1, 20);
-            var player = new GameObject("Player", typeof(XRRig), typeof(LocomotionSystem), typeof(HingeJoint), typeof(Movement));
-            var head = Child(player, "Head", typeof(HeadPoser));
-            head.GetComponent<HeadPoser>().Set("m_PositionInput", Property(headPosition)).Set("m_RotationInput", Property(headRotation));
-            player.GetComponent<XRRig>().cameraGameObject = head;
-            player.GetComponent<LocomotionSystem>().xrRig = player.GetComponent<XRRig>();
-            player.GetComponent<VelocityMoveProvider>().Set("moveAction", InputActionReference.Create(move))
-                .Set("sprintAction", InputActionReference.Create(sprint)).Set("turnAction", InputActionReference.Create(turn));
-            player.GetComponent<JumpProvider>().Set("jumpActionProperty", Property(jump));
+            var player = new GameObject("Player", typeof(Movement));
             player.GetComponent<Rigidbody>().useGravity = false;
-            movement = player.GetComponent<Movement>().Set("hinge", player.GetComponent<HingeJoint>())
-                .Set("head", head.GetComponent<HeadPoser>()).Set("body", Child(player, "Body").transform);
+            movement = Rig(player, move, sprint, turn, jump);
+            movement.transform.Find("Head").GetComponent<HeadPoser>().Set("m_PositionInput", Property(headPosition)).Set("m_RotationInput", Property(headRotation));
         });
         headPosition.SetValue(new Vector3(0.2f, 1.6f, 0));
         headRotation.SetValue(Quaternion.identity);
@@ -147,6 +128,7 @@ public class OtherTests : SceneTest
         Engine.Build(() =>
         {
             hand = Hand(false, handPosition, handRotation);
+            hand.GetComponent<Rigidbody>().useGravity = false;
             hand.GetComponent<HandPoser>().Set("snapPosition", true).Set("snapPositionThresholdSquared", 0.25f);
             hand.GetComponent<ConfigurableJoint>().connectedBody = movement.Rigidbody;
         });

@@ -4,7 +4,9 @@ using System.IO;
 using Persistence;
 using Pooling;
 using UnityEngine;
+using Interaction;
 using UnityEngine.InputSystem;
+using UnityEngine.XR.Interaction.Toolkit;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -33,6 +35,30 @@ public abstract class SceneTest : IDisposable
         go.transform.SetParent(parent.transform, false);
         foreach (var type in components) go.AddComponent(type);
         return go;
+    }
+
+    // A hand of the rig: a grab trigger, its poser's joint and tracked pose inputs.
+    protected static HandInteractor Hand(bool right = false, InputAction position = null, InputAction rotation = null)
+    {
+        var hand = new GameObject(right ? "Right" : "Left", typeof(ConfigurableJoint), typeof(SphereCollider), typeof(HandInteractor));
+        hand.GetComponent<SphereCollider>().isTrigger = true;
+        hand.GetComponent<HandPoser>().Set("positionAction", new InputActionProperty(position ?? new InputAction()))
+            .Set("rotationAction", new InputActionProperty(rotation ?? new InputAction()))
+            .Set("isTrackedAction", new InputActionProperty(new InputAction()));
+        return hand.GetComponent<HandInteractor>().Set("isRightHand", right);
+    }
+
+    // Movement's rig on a player that has a Movement: hinge, head, body, locomotion and jump inputs.
+    protected static Movement Rig(GameObject player, InputAction move = null, InputAction sprint = null, InputAction turn = null, InputAction jump = null)
+    {
+        static InputActionReference Reference(InputAction action) => InputActionReference.Create(action ?? new InputAction());
+        var head = Child(player, "Head", typeof(HeadPoser));
+        player.AddComponent<LocomotionSystem>().xrRig = player.AddComponent<XRRig>();
+        player.GetComponent<XRRig>().cameraGameObject = head;
+        player.GetComponent<VelocityMoveProvider>().Set("moveAction", Reference(move)).Set("sprintAction", Reference(sprint)).Set("turnAction", Reference(turn));
+        player.GetComponent<JumpProvider>().Set("jumpActionProperty", new InputActionProperty(jump ?? new InputAction()));
+        return player.GetComponent<Movement>().Set("hinge", player.AddComponent<HingeJoint>())
+            .Set("head", head.GetComponent<HeadPoser>()).Set("body", Child(player, "Body").transform);
     }
 
     // A prefab asset; with a PersistentObject its asset guid is its name.

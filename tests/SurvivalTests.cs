@@ -13,16 +13,9 @@ public class SurvivalTests : SceneTest
     // The player with Movement (rig, head, body, hinge, inputs), a mouth socket and ground below.
     private Metabolism Player(float idle)
     {
-        var none = InputActionReference.Create(new InputAction());
-        var head = Child(PlayerPrefab, "Head", typeof(HeadPoser)).transform;
         PlayerPrefab.AddComponent<Metabolism>().Set("maxCalories", 10).Set("idleConsumption", idle)
             .Set("walkingConsumption", 5).Set("jumpConsumption", 10).Set("damageMultiplier", 10);
-        PlayerPrefab.GetComponent<Movement>().Set("hinge", PlayerPrefab.AddComponent<HingeJoint>())
-            .Set("head", head.GetComponent<HeadPoser>()).Set("body", Child(PlayerPrefab, "Body").transform);
-        PlayerPrefab.GetComponent<VelocityMoveProvider>().Set("moveAction", InputActionReference.Create(move))
-            .Set("sprintAction", none).Set("turnAction", none).Set("forwardSource", head);
-        PlayerPrefab.GetComponent<JumpProvider>().Set("jumpActionProperty", new InputActionProperty(jump));
-        PlayerPrefab.AddComponent<LocomotionSystem>().xrRig = PlayerPrefab.AddComponent<XRRig>();
+        Rig(PlayerPrefab, move, jump: jump);
         PlayerPrefab.GetComponent<Rigidbody>().useGravity = false;
         Child(PlayerPrefab, "Mouth", typeof(SphereCollider), typeof(MetabolismSocket)).GetComponent<Collider>().isTrigger = true;
         Child(WorldPrefab, "Ground", typeof(BoxCollider));
