@@ -59,7 +59,6 @@ namespace UnityEngine
     {
         private Vector3[] positions = new Vector3[0];
         public float startWidth, endWidth;
-        public int positionCount => positions.Length;
         public void SetPositions(Vector3[] newPositions) => positions = newPositions.ToArray();
         public Vector3 GetPosition(int index) => positions[index];
     }
