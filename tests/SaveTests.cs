@@ -37,7 +37,6 @@ public class SaveTests : SceneTest
     [Fact]
     public void GemAtRestInTheVolumeActivatesItsSlot()
     {
-        SaveLoadVolume volume = null;
         SaveGem gem = null;
         Engine.Build(() =>
         {
