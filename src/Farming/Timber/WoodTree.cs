@@ -136,7 +136,11 @@ namespace Farming.Timber
             phase = (Phase)(int)data["phase"];
 
             if (phase == Phase.Log)
+            {
                 SwitchToLog();
+                // SwitchToLog resets the wear, so the saved wear is restored after it.
+                base.InitFromPersistableData(in data);
+            }
         }
         #endregion // Persistence
 
