@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using Farming.Metal;
+using Farming.Timber;
 using GrabBehaviours.Bow.Hook;
 using Interaction;
 using Persistence;
@@ -113,7 +114,18 @@ public class SaveTests : SceneTest
         var rope = Prefab("rope", typeof(CapsuleCollider), typeof(HookRope));
         rope.GetComponent<Rigidbody>().useGravity = false;
         Place(rope, Vector3.zero);
+        var tree = Prefab("tree", typeof(WoodTree));
+        tree.GetComponent<WoodTree>().Set("treeModel", Child(tree, "Crown")).Set("logModel", Child(tree, "Log"));
+        Place(tree, new Vector3(5, 0, 0));
+        var log = Place(Prefab("log", typeof(SphereCollider), typeof(MeshRenderer), typeof(GrabInteractable)), new Vector3(0, 0, 9), 3);
+        Object.Instantiate(log, WorldPrefab.transform).name = "log";
+        var slot = Prefab("slot", typeof(BoxCollider), typeof(PersistentObject), typeof(InventorySocket));
+        slot.GetComponent<BoxCollider>().isTrigger = true;
+        Place(slot, new Vector3(0, 0, 9));
+        Physics.gravity = Vector3.zero;
         var world = Play();
+        world.GetComponentInChildren<WoodTree>().Wear.Remove(101f);
+        world.GetComponentInChildren<WoodTree>().Wear.Remove(20f);
         var vein = world.GetComponentInChildren<Vein>();
         vein.Wear.Remove(30f);
         vein.transform.position = new Vector3(2, 3, 4);
@@ -133,6 +145,12 @@ public class SaveTests : SceneTest
         var line = world.GetComponentInChildren<HookRope>().GetComponent<LineRenderer>();
         Assert.Equal(new Vector3(0, 4, 5), line.GetPosition(1));
         Assert.Single(world.GetComponentsInChildren<PersistentPlayer>());
+        var felled = world.GetComponentsInChildren<WoodTree>().Single(t => t.gameObject.activeSelf);
+        Assert.Equal(80f, felled.Wear.Current);
+        Assert.True(felled.transform.Find("Log").gameObject.activeSelf && !felled.transform.Find("Crown").gameObject.activeSelf);
+        var socket = world.GetComponentsInChildren<InventorySocket>().Single(s => s.gameObject.activeSelf);
+        Assert.Equal(2, socket.Count);
+        Assert.Equal("log", ((GrabInteractable)socket.selectTarget).AssetGuid);
     }
 
     [Fact]
