@@ -129,7 +129,16 @@ public class Arrow : GrabBehaviour, IPersistableComponent
         gameObject.SetActive(false);
     }
 
-    public void InitWithoutPersistableData() { }
+    public void InitWithoutPersistableData()
+    {
+        GrabInteractable.SetPhysics(true);
+        if (TryGetComponent(out FixedJoint joint))
+        {
+            Destroy(joint);
+        }
+
+        willDespawn = false;
+    }
 
     public void ToPersistableData(ref BsonDocument data)
     {

@@ -11,4 +11,10 @@ public class ArrowSpark : MonoBehaviour, ISparkSource
     {
         GetComponent<Arrow>().Hit += () => { Sparking?.Invoke(); };
     }
+
+    // A deactivated collider gets no trigger exit, so what it touched lets go here.
+    private void OnDisable()
+    {
+        Sparking = null;
+    }
 }

@@ -64,6 +64,12 @@ public class CombatTests : SceneTest
             hand.GetComponent<SphereCollider>().isTrigger = true;
             hand.transform.position = Vector3.back * 2;
         });
+        return Pull();
+    }
+
+    private GrabInteractable Pull()
+    {
+        socket.transform.position = Vector3.back * 2;
         hand.isSelectActive = true;
         Engine.Step();
         socket.transform.position += Vector3.back * 0.3f;
@@ -126,6 +132,20 @@ public class CombatTests : SceneTest
         Assert.True(arrow.gameObject.activeSelf);
         Engine.Step(50);
         Assert.False(arrow.gameObject.activeSelf);
+
+        // The pool hands the same arrow out again: stuck in a tree, then shot into the target.
+        target.SetActive(false);
+        var tree = new GameObject("Tree", typeof(BoxCollider));
+        tree.transform.position = Vector3.forward * 3;
+        Assert.Same(arrow, Pull());
+        Loose();
+        Engine.Step(50);
+        tree.SetActive(false);
+        target.SetActive(true);
+        Assert.Same(arrow, Pull());
+        Loose();
+        Assert.Equal(0f, target.GetComponent<Health>().CurrentHealth);
+        Assert.Single(arrow.GetComponents<FixedJoint>());
     }
 
     [Fact]
@@ -164,13 +184,21 @@ public class CombatTests : SceneTest
         wood.BurningStart += () => events += "start ";
         wood.BurningStop += () => events += "stop";
 
-        Draw(arrow);
+        var fire = Draw(arrow);
+        fire.GetComponent<Arrow>().Hit += () => fire.Rigidbody.velocity = Vector3.zero; // its joint holds it in the wood
         Loose();
         Assert.True(wood.IsBurning);
         Engine.Step(50);
 
         Assert.False(wood.IsBurning);
         Assert.Equal("start stop", events);
+
+        // Reused and shot into a rock, far from the wood, it lights nothing.
+        wood.transform.position = Vector3.right * 3;
+        new GameObject("Rock", typeof(BoxCollider)).transform.position = Vector3.forward * 3;
+        Pull();
+        Loose();
+        Assert.False(wood.IsBurning);
     }
 
     [Fact]
