@@ -87,7 +87,7 @@ public class InteractionTests : SceneTest
     }
 
     [Fact]
-    public void HandOffFromASocketAttachesAtTheNearestPoseThenTheDefault()
+    public void HandOffFromASocketAttachesAtTheDefaultPose()
     {
         HandInteractor hand = null;
         GameObject item = null;
@@ -112,9 +112,8 @@ public class InteractionTests : SceneTest
         Engine.Step();
 
         Assert.Same(item.GetComponent<GrabInteractable>(), hand.selectTarget);
-        // Joined at the sphere's pose for a left hand (nearest), then aligned to the fixed default.
-        Assert.True(new Vector3(-1.505f, 0, 0) == item.GetComponent<ConfigurableJoint>().anchor);
-        Assert.True(new Vector3(0.97f, 0, 0) == item.GetComponentInChildren<VariableAttach>().Transform.position);
+        // Joined at the fixed default, not at the sphere's pose that is nearest to the hand.
+        Assert.True(new Vector3(0.97f, 0, 0) == item.GetComponent<ConfigurableJoint>().anchor);
     }
 
     [Fact]

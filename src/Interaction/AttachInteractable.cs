@@ -13,6 +13,7 @@ namespace Interaction
     [SerializeField]
     Transform attachTransform;
     Attach.VariableAttach variableAttach;
+    XRBaseInteractor globalInteractor;
 
     public Rigidbody Rigidbody { get; private set; }
     public Transform AttachTransform => attachTransform;
@@ -38,11 +39,15 @@ namespace Interaction
     {
       base.OnSelectEntering(args);
       Align(args.interactor);
+      if (args.interactor != globalInteractor) return;
+      globalInteractor = null;
+      if (variableAttach && args.interactor is HandInteractor hand) variableAttach.AlignDefault(hand);
     }
 
+    // The next select by this interactor attaches at the default pose.
     public void AlignGlobal(XRBaseInteractor interactor)
     {
-      if (variableAttach && interactor is HandInteractor hand) variableAttach.AlignDefault(hand);
+      globalInteractor = interactor;
     }
 
     protected void Align(XRBaseInteractor interactor)

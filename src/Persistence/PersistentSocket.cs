@@ -59,8 +59,8 @@ namespace Persistence {
             var target = selectTarget;
             interactionManager.SelectExit(interactor, interactable);
             interactionManager.SelectExit(this, target);
-            interactionManager.SelectEnter(interactor, target);
             if (target is AttachInteractable attachTarget) attachTarget.AlignGlobal(interactor);
+            interactionManager.SelectEnter(interactor, target);
         }
 
         #endregion
