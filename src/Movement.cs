@@ -216,9 +216,8 @@ public class Movement : MonoBehaviour
     {
       Rigidbody.useGravity = true;
       State = MovementState.Idle;
+      AdjustMass(DefaultMass);
     }
-
-    AdjustMass(DefaultMass);
   }
 
   /// <summary>

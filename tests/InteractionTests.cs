@@ -144,6 +144,7 @@ public class InteractionTests : SceneTest
         Assert.Equal(MovementState.Climbing, player.State);
         Assert.Null(rung.GetComponent<FixedJoint>());
         Assert.Equal(0.2f, left.GetComponent<Rigidbody>().mass);
+        Assert.Equal(0.2f, player.Rigidbody.mass);
 
         right.isSelectActive = false;
         Engine.Step();
