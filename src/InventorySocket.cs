@@ -42,7 +42,7 @@ public class InventorySocket : PersistentSocket
 	{
 		// Hover is allowed when the slot is empty, already holds this exact item, or holds an item
 		// with the same asset guid.
-		if (interactable is GrabInteractable grabInteractable && (!selectTarget || selectTarget == interactable || ((GrabInteractable)selectTarget).PersistentObject.AssetGuid == grabInteractable.PersistentObject.AssetGuid) && base.CanHover(interactable))
+		if (interactable is GrabInteractable grabInteractable && (!selectTarget || selectTarget == interactable || ((GrabInteractable)selectTarget).PersistentObject.AssetGuid == grabInteractable.PersistentObject.AssetGuid) && base.CanHover(interactable) && interactable.IsHoverableBy(this) && interactable.IsSelectableBy(this))
 		{
 			// Only free items, or items coming from an output socket, are taken, so an item still
 			// held in a hand is not absorbed.

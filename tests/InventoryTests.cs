@@ -81,7 +81,9 @@ public class InventoryTests : SceneTest
         bag.GetComponent<Backpack>().Set("socketParent", slots.transform);
         Slot(slots, Vector3.up * 2);
         Place(Item("stone"), Vector3.up * 2);
+        Slot(WorldPrefab, Vector3.zero).name = "Empty"; // under the bag, which only hands and backpack sockets may take
         var world = Play();
+        Assert.Equal(0, world.Find("Empty").GetComponent<InventorySocket>().Count);
         var stone = world.Find("stone").GetComponent<GrabInteractable>();
         var slot = world.GetComponentInChildren<InventorySocket>();
         Assert.Same(stone, slot.selectTarget);
