@@ -127,6 +127,7 @@ public class CraftingTests : SceneTest
         };
         Play();
         var educts = Lay(ingot, 2).Concat(Lay(stick, 1)).ToArray();
+        new GameObject("Finger", typeof(SphereCollider), typeof(Rigidbody)); // a hand reaching in is no educt
 
         Assert.Equal("sword", Craft(products).Single().AssetGuid);
         Assert.All(educts, e => Assert.False(e.activeSelf));

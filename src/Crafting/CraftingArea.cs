@@ -46,6 +46,7 @@ namespace Crafting
             return Physics.OverlapBox(bounds.center, bounds.extents)
                 .Where(collider => collider.attachedRigidbody)
                 .Select(collider => collider.attachedRigidbody.GetComponent<PersistentObject>())
+                .Where(po => po)
                 .Distinct()
                 .ToLookup(po => po.AssetGuid);
         }
