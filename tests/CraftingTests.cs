@@ -159,7 +159,7 @@ public class CraftingTests : SceneTest
     public void FurnaceSmeltsRestingOreByFireAndResumesAfterLoading()
     {
         var ore = Prefab("ore", typeof(SphereCollider), typeof(MeshRenderer), typeof(Ore)).GetComponent<Ore>().Set("smeltDuration", 1);
-        ore.GetComponent<Rigidbody>().useGravity = false;
+        Physics.gravity = Vector3.zero; // ore and fire lie still
         var furnace = Prefab("furnace", typeof(BoxCollider), typeof(PersistentObject), typeof(SmeltingDrainOpacity));
         furnace.GetComponent<BoxCollider>().isTrigger = true;
         var drain = new Material();
@@ -198,5 +198,9 @@ public class CraftingTests : SceneTest
         Assert.Empty(Object.FindObjectsOfType<Ore>());
         Assert.Equal(-0.32f, socket.transform.Find("Filling").localPosition.z);
         Assert.Equal(0f, drain.color.a);
+
+        socket.interactionManager.SelectExit(socket, socket.selectTarget); // the ingot is taken: the smelted ore is not smelted again
+        Engine.Step(30);
+        Assert.Null(socket.selectTarget);
     }
 }

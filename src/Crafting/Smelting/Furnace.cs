@@ -131,6 +131,7 @@ namespace Crafting.Smelting
 
             ingotOutput.UpdateFillingHeight(0);
             currentOre.gameObject.SetActive(false);
+            availableOres.Remove(currentOre);
             currentOre = null;
             SmeltingStopped?.Invoke();
 
