@@ -251,6 +251,10 @@ public class OtherTests : SceneTest
         Assert.Equal(0.4f, progress.localScale.x, 4);
         Engine.Step(3);
         Assert.Equal("", console.text);
+        console.gameObject.SetActive(false);
+        console.gameObject.SetActive(true);
+        Debug.Log("third");
+        Assert.Equal("third", console.text);
 
         foreach (var (frame, shown, colour) in new[] { (0.0125f, "80", Color.white), (1 / 64f, "64", Color.yellow), (0.02f, "50", Color.red) })
         {

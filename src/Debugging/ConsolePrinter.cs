@@ -19,6 +19,10 @@ namespace Debugging
         {
             text = GetComponent<Text>();
             text.text = "";
+        }
+
+        private void OnEnable()
+        {
             Application.logMessageReceived += OnLog;
         }
 
