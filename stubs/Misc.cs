@@ -32,6 +32,8 @@ namespace UnityEngine
     {
         private readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
         public Color color = Color.white;
+        public Material() { }
+        internal Material(Material source) { color = source.color; textures = new Dictionary<string, Texture>(source.textures); }
         public void SetTexture(string propertyName, Texture value) => textures[propertyName] = value;
         public Texture GetTexture(string propertyName) => textures.TryGetValue(propertyName, out var t) ? t : null;
     }
