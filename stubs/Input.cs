@@ -41,7 +41,6 @@ namespace UnityEngine.InputSystem
         public struct CallbackContext
         {
             public InputAction action { get; internal set; }
-            public TValue ReadValue<TValue>() where TValue : struct => action.ReadValue<TValue>();
         }
     }
 
@@ -52,7 +51,6 @@ namespace UnityEngine.InputSystem
         [SerializeField] private InputActionReference m_Reference;
 
         public InputActionProperty(InputAction action) { m_Action = action; m_Reference = null; }
-        public InputActionProperty(InputActionReference reference) { m_Action = null; m_Reference = reference; }
 
         public InputAction action => m_Reference ? m_Reference.action : m_Action;
     }
@@ -76,7 +74,7 @@ namespace UnityEngine.InputSystem
 
     public class InputDevice : InputControl
     {
-        public override InputDevice device { get => this; set { } }
+        public override InputDevice device => this;
     }
 
     public class IntegerControl : InputControl

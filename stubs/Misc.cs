@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum FilterMode { Point }
 
     public class Texture : Object { }
 
@@ -91,7 +91,6 @@ namespace UnityEngine
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
     [Serializable]
@@ -100,13 +99,8 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
-        private readonly List<UnityAction> listeners = new List<UnityAction>();
-        public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
-        public void Invoke()
-        {
-            foreach (var listener in listeners.ToList()) listener();
-        }
+        // Only the editor's persistent listeners would be called: the stand-in has none.
+        public void Invoke() { }
     }
 
     [Serializable]
@@ -160,7 +154,7 @@ namespace TMPro
 namespace UnityEngine.XR
 {
     [Flags]
-    public enum InputTrackingState { None = 0, Position = 1, Rotation = 2, Velocity = 4, AngularVelocity = 8, All = 15 }
+    public enum InputTrackingState { None = 0, Position = 1, Rotation = 2 }
 }
 
 namespace UnityEngine.Serialization { internal static class Namespace { } }

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum ForceMode { Force, Acceleration, Impulse }
     public enum RigidbodyConstraints { None = 0, FreezeAll = 126 }
 
     public class Rigidbody : Component
@@ -112,7 +112,6 @@ namespace UnityEngine
         public float distance;
         public Collider collider;
         public Rigidbody rigidbody => collider ? collider.attachedRigidbody : null;
-        public Transform transform => collider ? collider.transform : null;
     }
 
     public struct ContactPoint
@@ -267,9 +266,9 @@ namespace UnityEngine
     public struct SoftJointLimit { public float limit, bounciness, contactDistance; }
     public struct SoftJointLimitSpring { public float spring, damper; }
     public struct JointDrive { public float positionSpring, positionDamper, maximumForce; }
-    public struct JointMotor { public float targetVelocity, force; public bool freeSpin; }
+    public struct JointMotor { public float targetVelocity; }
     public enum JointProjectionMode { None, PositionAndRotation }
-    public enum ConfigurableJointMotion { Locked, Limited, Free }
+    public enum ConfigurableJointMotion { Locked }
 
     [RequireComponent(typeof(Rigidbody))]
     public class Joint : Component

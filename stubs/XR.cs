@@ -177,7 +177,7 @@ namespace UnityEngine.XR.Interaction.Toolkit
 
     public static class XRInteractionUpdateOrder
     {
-        public enum UpdatePhase { Fixed, Dynamic, Late, OnBeforeRender }
+        public enum UpdatePhase { Fixed }
     }
 
     public abstract class XRBaseController : MonoBehaviour
