@@ -162,8 +162,8 @@ public class CraftingTests : SceneTest
         Physics.gravity = Vector3.zero; // ore and fire lie still
         var furnace = Prefab("furnace", typeof(BoxCollider), typeof(PersistentObject), typeof(SmeltingDrainOpacity));
         furnace.GetComponent<BoxCollider>().isTrigger = true;
-        var drain = new Material();
-        furnace.GetComponent<MeshRenderer>().materials = new[] { drain };
+        furnace.GetComponent<MeshRenderer>().materials = new[] { new Material() };
+        Color Drain() => Object.FindObjectOfType<SmeltingDrainOpacity>().GetComponent<MeshRenderer>().materials[0].color;
         var ingot = Pooled<SmeltingProduct>("ingot", 1, typeof(SmeltingProduct), typeof(GrabInteractable)).Set("educt", ore);
         furnace.GetComponent<Furnace>().Set("products", new[] { ingot });
         var chamber = Child(furnace, "Chamber", typeof(BoxCollider), typeof(HeatingChamber)).GetComponent<BoxCollider>();
@@ -187,7 +187,7 @@ public class CraftingTests : SceneTest
 
         flint.Strike(); // two fires smelt the 1 s ore at 0.04 a frame
         Engine.Step(10);
-        Assert.Equal(1f, drain.color.a);
+        Assert.Equal(1f, Drain().a);
         Assert.Equal(-0.32f * 0.6f, Object.FindObjectOfType<IngotOutput>().transform.Find("Filling").localPosition.z, 4);
 
         SaveAndReturn();
@@ -197,7 +197,7 @@ public class CraftingTests : SceneTest
         Assert.Equal("ingot", ((GrabInteractable)socket.selectTarget).AssetGuid);
         Assert.Empty(Object.FindObjectsOfType<Ore>());
         Assert.Equal(-0.32f, socket.transform.Find("Filling").localPosition.z);
-        Assert.Equal(0f, drain.color.a);
+        Assert.Equal(0f, Drain().a);
 
         socket.interactionManager.SelectExit(socket, socket.selectTarget); // the ingot is taken: the smelted ore is not smelted again
         Engine.Step(30);
