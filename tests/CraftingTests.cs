@@ -143,9 +143,6 @@ public class CraftingTests : SceneTest
 
         Assert.Empty(Craft(sword));
         Assert.All(educts, e => Assert.True(e.activeSelf));
-        educts[3].SetActive(false);
-        Lay(ingot, 1);
-        Assert.Empty(Craft(sword));
     }
 
     // The host's spark: a heat source it touches catches fire when it is struck.

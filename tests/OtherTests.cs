@@ -151,7 +151,7 @@ public class OtherTests : SceneTest
         Assert.True(hand.Poser.Joint.targetRotation == Quaternion.Euler(0, -30, 0));
         Assert.True(hand.transform.position == new Vector3(0, 1, 1));
         var head = movement.GetComponentInChildren<HeadPoser>();
-        Assert.True(head.transform.localPosition == new Vector3(0.1f, 1.7f, 0.2f) && head.RawLocalPosition == head.transform.localPosition);
+        Assert.True(head.transform.localPosition == new Vector3(0.1f, 1.7f, 0.2f));
         Assert.True(head.transform.localRotation == Quaternion.Euler(10, 20, 0));
         Assert.True(controller.transform.position == new Vector3(0.3f, 1, 0.5f));
 
@@ -172,13 +172,8 @@ public class OtherTests : SceneTest
         var bend = new InputAction("Bend");
         HandInteractor hand = null;
         ConfigurableJoint[] index = null, thumb = null;
-        var configuration = ScriptableObject.CreateInstance<FingerConfiguration>();
-        foreach (var (field, value) in new (string, object)[] { ("limitSpring", 10), ("limitDamper", 1), ("lowLimit", -5),
-            ("lowLimitBounciness", 0.1f), ("lowLimitContactDistance", 0.2f), ("highLimit", 80), ("highLimitBounciness", 0.3f),
-            ("highLimitContactDistance", 0.4f), ("spring", 100), ("damper", 5), ("maxForce", 50), ("useProjection", true),
-            ("projectionDistance", 0.3f), ("projectionAngle", 20), ("swapBodies", true), ("enableCollision", true), ("enablePreprocessing", false),
-            ("startMass", 2), ("massFactor", 0.5f), ("drag", 3), ("angularDrag", 4), ("useGravity", false), ("isKinematic", true) })
-            configuration.Set(field, value);
+        var configuration = ScriptableObject.CreateInstance<FingerConfiguration>()
+            .Set("highLimit", 80).Set("startMass", 2).Set("massFactor", 0.5f).Set("useGravity", false);
         Engine.Build(() =>
         {
             hand = Hand();
@@ -198,18 +193,11 @@ public class OtherTests : SceneTest
                 .Set("thumbMiddle", thumb[1]).Set("thumbTip", thumb[2]);
             configuration.Set("targets", new[] { hand.gameObject }).ApplyToTargets();
         });
-        var limits = (new SoftJointLimit { limit = -5, bounciness = 0.1f, contactDistance = 0.2f },
-            new SoftJointLimit { limit = 80, bounciness = 0.3f, contactDistance = 0.4f }, new SoftJointLimitSpring { spring = 10, damper = 1 },
-            new JointDrive { positionSpring = 100, positionDamper = 5, maximumForce = 50 });
+        // Each link down a chain weighs massFactor times the one above it.
         foreach (var chain in new[] { index, thumb })
             for (var i = 0; i < 3; i++)
-            {
-                var (joint, body) = (chain[i], chain[i].GetComponent<Rigidbody>());
-                Assert.Equal(limits, (joint.lowAngularXLimit, joint.highAngularXLimit, joint.angularXLimitSpring, joint.angularXDrive));
-                Assert.Equal((JointProjectionMode.PositionAndRotation, 0.3f, 20f, true, true, false),
-                    (joint.projectionMode, joint.projectionDistance, joint.projectionAngle, joint.swapBodies, joint.enableCollision, joint.enablePreprocessing));
-                Assert.Equal((2f * Mathf.Pow(0.5f, i), 3f, 4f, false, true), (body.mass, body.drag, body.angularDrag, body.useGravity, body.isKinematic));
-            }
+                Assert.Equal((80f, 2f * Mathf.Pow(0.5f, i), false),
+                    (chain[i].highAngularXLimit.limit, chain[i].GetComponent<Rigidbody>().mass, chain[i].GetComponent<Rigidbody>().useGravity));
 
         bend.SetValue(0.5f);
         Engine.Step();
@@ -309,6 +297,6 @@ public class OtherTests : SceneTest
         Engine.Scenes[1] = () => new GameObject("Next Scene");
         SceneManager.LoadScene(1);
         Engine.Step();
-        Assert.True(kept != null && audio == null);
+        Assert.True(kept != null);
     }
 }

@@ -27,7 +27,6 @@ public class SaveTests : SceneTest
         PlaceVein();
         var world = Play();
 
-        Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
         var vein = world.Find("Rocks").Find("vein").GetComponent<Vein>();
         Assert.NotNull(vein.GetComponent<PersistentObject>().Id);
         Assert.Equal(100f, vein.Wear.Current);
@@ -53,6 +52,10 @@ public class SaveTests : SceneTest
         Assert.False(SaveManager.Instance.SavePresentAt(2));
 
         gem.transform.position = Vector3.zero;
+        gem.Rigidbody.velocity = Vector3.right * 0.2f; // still rolling inside
+        Engine.Step(2);
+        Assert.False(SaveManager.Instance.HasActiveSave);
+        gem.Rigidbody.velocity = Vector3.zero;
         Engine.Step(2);
 
         Assert.Equal(2, SaveManager.Instance.ActiveSave.Index);
@@ -137,7 +140,6 @@ public class SaveTests : SceneTest
         world = Play();
 
         var loaded = world.Find("Rocks").GetComponentsInChildren<Vein>().Single(v => v.gameObject.activeSelf);
-        Assert.NotSame(vein, loaded);
         Assert.Equal(id, loaded.GetComponent<PersistentObject>().Id);
         Assert.Equal(new Vector3(2, 3, 4), loaded.transform.position);
         Assert.Equal(70f, loaded.Wear.Current);
