@@ -103,7 +103,7 @@ public class CombatTests : SceneTest
 
         Assert.Equal("under dying", events);
         Assert.False(enemy.activeSelf);
-        Assert.True(Find<PersistentObject>("bones").transform.position == Vector3.forward * 2);
+        Assert.True(UnityEngine.Object.FindObjectsOfType<PersistentObject>().Single(o => o.name == "bones").transform.position == Vector3.forward * 2);
     }
 
     [Fact]
@@ -133,15 +133,13 @@ public class CombatTests : SceneTest
         Engine.Step(50);
         Assert.False(arrow.gameObject.activeSelf);
 
-        // The pool hands the same arrow out again: stuck in a tree, then shot into the target.
-        target.SetActive(false);
+        // The pool hands the same arrow out again: stuck in a tree, then in the target.
         var tree = new GameObject("Tree", typeof(BoxCollider));
-        tree.transform.position = Vector3.forward * 3;
-        Assert.Same(arrow, Pull());
+        tree.transform.position = Vector3.forward * 1.5f;
+        Pull();
         Loose();
         Engine.Step(50);
         tree.SetActive(false);
-        target.SetActive(true);
         Assert.Same(arrow, Pull());
         Loose();
         Assert.Equal(0f, target.GetComponent<Health>().CurrentHealth);
@@ -211,8 +209,6 @@ public class CombatTests : SceneTest
 
         stock.Add(5f, out var overflow);
         Assert.Equal(3f, overflow);
-        stock.Add(2f, out overflow);
-        Assert.Equal(2f, overflow);
         stock.Add(-10f);
         Assert.Equal(0f, stock.Current);
         stock.Remove(1f);

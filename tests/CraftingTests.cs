@@ -196,7 +196,7 @@ public class CraftingTests : SceneTest
         Assert.Equal(-0.32f, socket.transform.Find("Filling").localPosition.z);
         Assert.Equal(0f, Drain().a);
 
-        socket.interactionManager.SelectExit(socket, socket.selectTarget); // the ingot is taken: the smelted ore is not smelted again
+        socket.interactionManager.SelectExit(socket, socket.selectTarget); // the ingot is taken; no second one comes
         Engine.Step(30);
         Assert.Null(socket.selectTarget);
     }

@@ -105,13 +105,6 @@ public abstract class SceneTest : IDisposable
         Engine.Step();
     }
 
-    protected static T Find<T>(string name) where T : Component
-    {
-        foreach (var c in UnityEngine.Object.FindObjectsOfType<T>())
-            if (c.name == name) return c;
-        return null;
-    }
-
     // A collision as the receiver sees it, sent as the engine sends OnCollisionEnter.
     protected static void Collide(Component receiver, Collider thisCollider, Collider other, Vector3 relativeVelocity, Vector3 impulse = default) =>
         receiver.SendMessage("OnCollisionEnter", new Collision(other, relativeVelocity, impulse,
