@@ -36,13 +36,13 @@ public class CombatTests : SceneTest
     private void Hit(GameObject enemy, Vector3 velocity, Vector3 impulse = default, Collider by = null) =>
         Collide(sword, by ?? head, enemy.GetComponent<Collider>(), velocity, impulse);
 
-    // A pooled arrow that despawns a second after its hit.
+    // An arrow in a pool of one that despawns a second after its hit.
     private GameObject Arrow(string guid, params Type[] types)
     {
         var arrow = Prefab(guid, types.Prepend(typeof(Arrow)).Prepend(typeof(SphereCollider)).ToArray());
         arrow.layer = LayerMask.NameToLayer("Arrow");
         arrow.GetComponent<Arrow>().Set("tip", arrow.transform).Set("despawn", true).Set("despawnDelay", 1);
-        Pools.Add(new ObjectPoolConfiguration(arrow.GetComponent<PersistentObject>(), 2));
+        Pools.Add(new ObjectPoolConfiguration(arrow.GetComponent<PersistentObject>(), 1));
         return arrow;
     }
 
