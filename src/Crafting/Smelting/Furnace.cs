@@ -149,8 +149,7 @@ namespace Crafting.Smelting
 
             if (currentOre)
             {
-                currentProduct = products
-                    .FirstOrDefault(reference => reference.Educt.AssetGuid == currentOre.AssetGuid);
+                currentProduct = FindProduct(currentOre);
 
                 if (currentProduct == null)
                     currentOre = null;
@@ -159,6 +158,9 @@ namespace Crafting.Smelting
             availableOres.Remove(currentOre);
             return currentOre;
         }
+
+        private SmeltingProduct FindProduct(Ore ore) =>
+            products.FirstOrDefault(reference => reference.Educt.AssetGuid == ore.AssetGuid);
         #endregion // Runtime
 
         #region Persistence
@@ -181,8 +183,7 @@ namespace Crafting.Smelting
             if (data.TryGetValue("smeltingOre", out BsonValue smeltingOre))
             {
                 currentOre = PersistentObject.GetInstance<Ore>(smeltingOre);
-                currentProduct = products
-                    .FirstOrDefault(reference => reference.Educt.AssetGuid == currentOre.AssetGuid);
+                currentProduct = FindProduct(currentOre);
                 smeltingProgress = (float)data["smeltingProgress"].AsDouble;
             }
 
