@@ -94,7 +94,7 @@ public class BackpackSocket : PersistentSocket
 		while (currentBackpack)
 		{
 			yield return new WaitForFixedUpdate();
-			if ((currentBackpack.transform.position - transform.position).sqrMagnitude > maxBackpackDistanceSqr)
+			if (currentBackpack && (currentBackpack.transform.position - transform.position).sqrMagnitude > maxBackpackDistanceSqr)
 			{
 				interactionManager.SelectEnter(this, currentBackpack);
 				onRecall?.Invoke();

@@ -109,5 +109,17 @@ public class InventoryTests : SceneTest
         Engine.Step(2);
         Assert.Same(holster, backpack.selectingInteractor);
         Assert.False(stone.GetComponent<MeshRenderer>().enabled);
+
+        // Dropped in another backpack socket: it takes over and the first one's recall loop ends quietly.
+        var other = new GameObject("Other", typeof(BoxCollider), typeof(BackpackSocket)).GetComponent<BackpackSocket>();
+        other.GetComponent<BoxCollider>().isTrigger = true;
+        other.transform.position = Vector3.right * 3;
+        var exceptions = 0;
+        Application.logMessageReceived += (_, _, type) => exceptions += type == LogType.Exception ? 1 : 0;
+        holster.interactionManager.SelectExit(holster, backpack);
+        backpack.transform.position = Vector3.right * 3;
+        Engine.Step(2);
+        Assert.Same(other, backpack.selectingInteractor);
+        Assert.Equal(0, exceptions);
     }
 }
