@@ -153,6 +153,41 @@ public class CraftingTests : SceneTest
     }
 
     [Fact]
+    public void ChamberCountsAFireWhileItBurnsInside()
+    {
+        Physics.gravity = Vector3.zero;
+        var chamber = new GameObject("Chamber", typeof(BoxCollider), typeof(HeatingChamber)).GetComponent<HeatingChamber>();
+        chamber.GetComponent<BoxCollider>().isTrigger = true;
+        var wood = new GameObject("Wood", typeof(HeatSource)).GetComponent<HeatSource>().Set("burnDuration", 0.1f);
+        Child(wood.gameObject, "Log", typeof(SphereCollider));
+        var flint = new GameObject("Flint", typeof(SphereCollider), typeof(Flint)).GetComponent<Flint>();
+        flint.GetComponent<Collider>().isTrigger = true;
+        void Light(float x)
+        {
+            flint.transform.position = Vector3.right * x;
+            Engine.Step();
+            flint.Strike();
+        }
+        wood.transform.position = Vector3.right * 5;
+        Light(5);
+        wood.transform.position = Vector3.zero; // enters burning
+        Engine.Step();
+        Assert.Equal(1u, chamber.BurningCount);
+
+        Engine.Step(10); // goes out, and is lit again inside
+        Light(0);
+        Assert.Equal(1u, chamber.BurningCount);
+        Engine.Step(10);
+        Assert.Equal(0u, chamber.BurningCount);
+
+        Light(0); // leaves burning, goes out, and is lit again outside
+        wood.transform.position = Vector3.right * 5;
+        Engine.Step(10);
+        Light(5);
+        Assert.Equal(0u, chamber.BurningCount);
+    }
+
+    [Fact]
     public void FurnaceSmeltsRestingOreByFireAndResumesAfterLoading()
     {
         var ore = Prefab("ore", typeof(SphereCollider), typeof(MeshRenderer), typeof(Ore)).GetComponent<Ore>().Set("smeltDuration", 1);

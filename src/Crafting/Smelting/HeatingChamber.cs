@@ -24,8 +24,7 @@ namespace Crafting.Smelting
             {
                 if (fire.IsBurning)
                     IncreaseBurningCount();
-                else
-                    fire.BurningStart += IncreaseBurningCount;
+                fire.BurningStart += IncreaseBurningCount;
 
                 fire.BurningStop += DecreaseBurningCount;
             }
@@ -39,8 +38,7 @@ namespace Crafting.Smelting
             {
                 if (fire.IsBurning)
                     DecreaseBurningCount();
-                else
-                    fire.BurningStart -= IncreaseBurningCount;
+                fire.BurningStart -= IncreaseBurningCount;
 
                 fire.BurningStop -= DecreaseBurningCount;
             }
