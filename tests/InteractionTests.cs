@@ -59,6 +59,7 @@ public class InteractionTests : SceneTest
             Make("Arrow", Vector3.zero, typeof(SphereCollider), typeof(Arrow));
             item = Make("Item", Vector3.zero, typeof(SphereCollider), typeof(BoxCollider), typeof(GrabInteractable));
             item.GetComponent<GrabInteractable>().colliders.Add(item.GetComponent<SphereCollider>());
+            item.transform.localScale = Vector3.one * 2;
         });
         var grab = item.GetComponent<GrabInteractable>();
         hand.isSelectActive = true;
@@ -84,6 +85,7 @@ public class InteractionTests : SceneTest
         Assert.Null(grab.selectingInteractor);
         Assert.Null(item.GetComponent<ConfigurableJoint>());
         Assert.False(Physics.GetIgnoreCollision(hand.PhysicsCollider, item.GetComponent<BoxCollider>()));
+        Assert.Equal(Vector3.one * 2, item.transform.localScale);
     }
 
     [Fact]
@@ -163,8 +165,9 @@ public class InteractionTests : SceneTest
         {
             new GameObject("Loader", typeof(DefaultConfigurationLoader)).GetComponent<DefaultConfigurationLoader>()
                 .Set("defaultConnectConfiguration", config);
-            hand = Hand(new Vector3(0.3f, 0, 0));
+            hand = Hand(new Vector3(0.6f, 0, 0));
             lever = Make("Lever", Vector3.zero, typeof(SphereCollider), typeof(ConnectInteractable));
+            lever.transform.localScale = Vector3.one * 2;
         });
         hand.isSelectActive = true;
         Engine.Step();
@@ -174,6 +177,11 @@ public class InteractionTests : SceneTest
         Assert.Same(hand.GetComponent<Rigidbody>(), joint.connectedBody);
         Assert.True(new Vector3(0.3f, 0, 0) == joint.anchor);
         Assert.True(joint.swapBodies);
+
+        hand.isSelectActive = false;
+        Engine.Step();
+        Assert.Null(lever.GetComponent<ConfigurableJoint>());
+        Assert.Equal(Vector3.one * 2, lever.transform.localScale);
     }
 
     [Fact]

@@ -8,9 +8,16 @@ namespace Interaction
     #region Fields
 
     ConfigurableJoint joint;
+    Vector3 defaultScale;
 
     #endregion
     #region Methods
+
+    protected override void Awake()
+    {
+      base.Awake();
+      defaultScale = transform.localScale;
+    }
 
     protected override void OnSelectEntered(SelectEnterEventArgs args)
     {
@@ -44,7 +51,7 @@ namespace Interaction
 
     private void Disconnect()
     {
-      transform.localScale = Vector3.one;
+      transform.localScale = defaultScale;
       if (joint)
       {
         Destroy(joint);

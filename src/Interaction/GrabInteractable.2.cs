@@ -73,6 +73,7 @@ namespace Interaction
         private XRBaseInteractor lockedInteractor;
 
         private Vector3 defaultCenterOfMass;
+        private Vector3 defaultScale;
         private Pose initialPose;
         
 
@@ -103,6 +104,7 @@ namespace Interaction
             isVisible      = true;
 
             defaultCenterOfMass = Rigidbody.centerOfMass;
+            defaultScale = thisTransform.localScale;
             initialPose = new Pose(thisTransform.position, thisTransform.rotation);
 
             if (!inventoryAttachTransform) inventoryAttachTransform = SetupAttachTransform("Inventory Attach");
@@ -290,7 +292,7 @@ namespace Interaction
         private void Disconnect()
         {
             // Reset
-            transform.localScale = Vector3.one;
+            transform.localScale = defaultScale;
 
             SetCollision(true);
 
