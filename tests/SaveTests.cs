@@ -102,8 +102,7 @@ public class SaveTests : SceneTest
         Assert.Equal("Saving Saved", events);
         Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
         Assert.False(SaveManager.Instance.HasActiveSave);
-        using var worldState = new SaveManager.Save(0, Path.GetDirectoryName(SaveFile(0))).GetWorldState();
-        var state = worldState.GetState().Value;
+        var state = new SaveManager.Save(0, Path.GetDirectoryName(SaveFile(0))).GetState().Value;
         Assert.Equal("World/Player", state.player.Path);
         var info = state.objects.Single(o => o.AssetGuid == "vein");
         Assert.Equal("World/Rocks/vein", info.Path);

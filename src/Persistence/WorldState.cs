@@ -186,7 +186,7 @@ namespace Persistence
     {
       if (!db.CollectionExists(collectionObjects)) return null;
       Debug.Assert(db.CollectionExists(collectionPlayers));
-      return (db.GetCollection<ObjectInfo>(collectionPlayers).FindAll().First(), db.GetCollection<ObjectInfo>(collectionObjects).FindAll());
+      return (db.GetCollection<ObjectInfo>(collectionPlayers).FindAll().First(), db.GetCollection<ObjectInfo>(collectionObjects).FindAll().ToList());
     }
 
     public void Dispose() => db.Dispose();
