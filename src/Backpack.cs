@@ -66,10 +66,16 @@ public class Backpack : GrabBehaviour, IPersistableComponent
 	{
 		isShowingSlots = show;
 		if (!show)
+		{
 			Closing?.Invoke();
+			onClose?.Invoke();
+		}
 		socketParent.gameObject.SetActive(show);
 		if (show)
+		{
 			Opened?.Invoke();
+			onOpen?.Invoke();
+		}
 	}
 
 	private void OnSceneSaving()
