@@ -51,7 +51,7 @@ public abstract class ArticulationPoser : MonoBehaviour
 
   private void FixedUpdate()
   {
-    if (isTracked.action.ReadValue<float>() < 0.5f)
+    if (isTracked.action?.ReadValue<float>() < 0.5f)
       return;
 
     UpdateDriveTargets(startIndices, driveTargets);
