@@ -36,7 +36,6 @@ namespace Crafting.Smelting
             availableOres = new List<Ore>();
 
             heatingChamber = GetComponentInChildren<HeatingChamber>();
-            heatingChamber.HeatingStart += OnHeatingStart;
             heatingChamber.HeatingStop += OnHeatingStop;
 
             SmeltingStarted += () => 
@@ -51,6 +50,11 @@ namespace Crafting.Smelting
             ingotOutput = GetComponentInChildren<IngotOutput>();
         }
 
+        private void OnEnable()
+        {
+            heatingChamber.HeatingStart += OnHeatingStart;
+        }
+
         private void OnDisable()
         {
             heatingChamber.HeatingStart -= OnHeatingStart;
@@ -58,13 +62,13 @@ namespace Crafting.Smelting
 
         private void OnTriggerEnter(Collider other)
         {
-            if (other.attachedRigidbody.TryGetComponent(out Ore ore))
+            if (other.attachedRigidbody && other.attachedRigidbody.TryGetComponent(out Ore ore))
                 availableOres.Add(ore);
         }
 
         private void OnTriggerExit(Collider other)
         {
-            if (other.attachedRigidbody.TryGetComponent(out Ore ore))
+            if (other.attachedRigidbody && other.attachedRigidbody.TryGetComponent(out Ore ore))
                 availableOres.Remove(ore);
         }
 
@@ -144,7 +148,7 @@ namespace Crafting.Smelting
         private bool TryGetOre()
         {
             currentOre = availableOres.Count > 0
-                ? availableOres.FirstOrDefault(item => item.Rigidbody.IsSleeping())
+                ? availableOres.FirstOrDefault(item => item.Rigidbody.IsSleeping() && FindProduct(item) != null)
                 : null;
 
             if (currentOre)
