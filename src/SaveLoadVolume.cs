@@ -13,12 +13,12 @@ public class SaveLoadVolume : MonoBehaviour {
 	}
 
 	private void OnTriggerEnter( Collider other ) {
-		var gem = other.attachedRigidbody.GetComponent<SaveGem>();
+		var gem = other.attachedRigidbody ? other.attachedRigidbody.GetComponent<SaveGem>() : null;
 		if (gem) this.currentGems.Add( gem ); // Keep track of who's entered us
 	}
 	
 	private void OnTriggerExit( Collider other ) {
-		var gem = other.attachedRigidbody.GetComponent<SaveGem>();
+		var gem = other.attachedRigidbody ? other.attachedRigidbody.GetComponent<SaveGem>() : null;
 		if (gem) this.currentGems.Remove( gem ); // Update our set of current gems
 	}
 

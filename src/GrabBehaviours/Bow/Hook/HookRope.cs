@@ -52,7 +52,7 @@ namespace GrabBehaviours.Bow.Hook
         private void SetupClimbInteractable()
         {
             // setup climb collider
-            CapsuleCollider climbCollider = interactable.colliders[0] as CapsuleCollider;
+            CapsuleCollider climbCollider = interactable.colliders.Count > 0 ? interactable.colliders[0] as CapsuleCollider : null;
             if (!climbCollider)
                 climbCollider = GetComponentInChildren<CapsuleCollider>();
             if (!climbCollider)
