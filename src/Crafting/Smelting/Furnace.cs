@@ -148,9 +148,10 @@ namespace Crafting.Smelting
         private bool TryGetOre()
         {
             currentOre = availableOres.Count > 0
-                ? availableOres.FirstOrDefault(item => item.Rigidbody.IsSleeping() && FindProduct(item) != null)
+                ? availableOres.FirstOrDefault(item => item.Rigidbody.IsSleeping())
                 : null;
 
+            availableOres.Remove(currentOre);
             if (currentOre)
             {
                 currentProduct = FindProduct(currentOre);
@@ -159,7 +160,6 @@ namespace Crafting.Smelting
                     currentOre = null;
             }
 
-            availableOres.Remove(currentOre);
             return currentOre;
         }
 
