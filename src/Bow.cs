@@ -46,12 +46,12 @@ public class Bow : GrabBehaviour
     {
         if (interactable is GrabInteractable arrowInteractable && arrowInteractable.Behaviour is Arrow arrow)
         {
-            foreach (var arrowCollider in GetComponentsInChildren<Collider>().Where(c => !c.isTrigger))
+            foreach (var bowCollider in GetComponentsInChildren<Collider>().Where(c => !c.isTrigger))
             {
-                foreach (var bodyCollider in interactable.GetComponentsInChildren<Collider>()
+                foreach (var arrowCollider in interactable.GetComponentsInChildren<Collider>()
                                                          .Where(c => !c.isTrigger))
                 {
-                    Physics.IgnoreCollision(arrowCollider, bodyCollider);
+                    Physics.IgnoreCollision(bowCollider, arrowCollider);
                 }
             }
         }

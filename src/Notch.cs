@@ -12,8 +12,8 @@ public class Notch : MonoBehaviour
         Interactor = GetComponent<XRSocketInteractor>();
         Interactable = GetComponent<XRBaseInteractable>();
 
-        var arrrowLayer = 1 << LayerMask.NameToLayer("Arrow");
-        if (Interactor.interactionLayerMask != arrrowLayer)
+        var arrowLayer = 1 << LayerMask.NameToLayer("Arrow");
+        if (Interactor.interactionLayerMask != arrowLayer)
         {
             Debug.LogWarning(Interactor.name + " does not have 'Arrow' as LayerMask.");
         }

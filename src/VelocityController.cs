@@ -177,8 +177,8 @@ public class VelocityController : ActionBasedController
     if (angleDegrees > 180f) //angles above 180 are wrapped to the shorter, negative rotation
       angleDegrees -= 360f; //e.g. 360 -> 360 - 360 = 0
 
-    var rotationAxisDegrees = angleDegrees * Mathf.Deg2Rad * rotationAxis;
-    return rotationAxisDegrees / Time.deltaTime;
+    var rotationAxisRadians = angleDegrees * Mathf.Deg2Rad * rotationAxis;
+    return rotationAxisRadians / Time.deltaTime;
   }
 }
 

@@ -97,11 +97,11 @@ public class VelocityMoveProvider : LocomotionProvider
     var rigTransform = system.xrRig.rig.transform;
 
     var up = rigTransform.up;
-    var cameraTranform = forwardSource != null ? forwardSource : system.xrRig.cameraGameObject.transform;
-    var forward = cameraTranform.forward;
+    var cameraTransform = forwardSource != null ? forwardSource : system.xrRig.cameraGameObject.transform;
+    var forward = cameraTransform.forward;
 
     if (Mathf.Approximately(Mathf.Abs(Vector3.Dot(forward, up)), 1.0f))
-      forward = -cameraTranform.up; //looking straight up or down
+      forward = -cameraTransform.up; //looking straight up or down
      
     var cameraForward = Vector3.ProjectOnPlane(forward, up);
 

@@ -19,8 +19,8 @@ namespace Interaction.Attach
         private Pose CalculatePose(float sign)
         {
             Transform t = target ? target : transform;
-            Vector3 attachPosition = t.TransformDirection(Vector3.right) * (attachDistance * -sign);
-            return new Pose(t.position + attachPosition, t.rotation);
+            Vector3 attachOffset = t.TransformDirection(Vector3.right) * (attachDistance * -sign);
+            return new Pose(t.position + attachOffset, t.rotation);
         }
 
         private void OnDrawGizmosSelected()

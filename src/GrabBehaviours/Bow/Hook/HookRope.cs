@@ -73,21 +73,21 @@ namespace GrabBehaviours.Bow.Hook
 
         public void ToPersistableData(ref BsonDocument data)
         {
-            BsonMapper m = BsonMapper.Global;
+            BsonMapper mapper = BsonMapper.Global;
 
-            data["startPosition"] = m.Serialize((Position) startPosition);
-            data["endPosition"] = m.Serialize((Position) endPosition);
+            data["startPosition"] = mapper.Serialize((Position) startPosition);
+            data["endPosition"] = mapper.Serialize((Position) endPosition);
             data["isSetup"] = isSetup;
         }
 
         public void InitFromPersistableData(in BsonDocument data)
         {
-            BsonMapper m = BsonMapper.Global;
+            BsonMapper mapper = BsonMapper.Global;
 
             if (data["isSetup"])
                 Setup(
-                    m.Deserialize<Position>(data["startPosition"]),
-                    m.Deserialize<Position>(data["endPosition"]));
+                    mapper.Deserialize<Position>(data["startPosition"]),
+                    mapper.Deserialize<Position>(data["endPosition"]));
         }
         #endregion // Persistence
     }
