@@ -22,7 +22,7 @@ public class BackpackSocket : PersistentSocket
 	/// 10 * 10 = 100 means a 10-unit radius.
 	/// </summary>
 	[SerializeField]
-	private float maxBackpackDistanceSqr = (float)10 * 10;
+	private float maxBackpackDistanceSqr = 10 * 10;
 	[SerializeField]
 	private UnityEvent onRecall;
 

@@ -71,7 +71,7 @@ public class Bow : GrabBehaviour
             && curInteractable.Behaviour is Arrow arrow
             && pullValue > 0.1f)
         {
-            GrabInteractable.interactionManager.SelectExit(notch.Interactor, (GrabInteractable)arrow);
+            GrabInteractable.interactionManager.SelectExit(notch.Interactor, arrow);
             arrow.Release(pullValue);
         }
 

@@ -92,6 +92,6 @@ public class Health : MonoBehaviour, IPersistableComponent
         // The maximum comes from the inspector field, not the save, so only the current value is
         // restored.
         stock = new Stock(maxHealth, (float)data["currentHealth"].AsDouble); 
-        wasUnder20 = (bool)data["wasUnder20"];
+        wasUnder20 = data["wasUnder20"];
     }
 }

@@ -110,9 +110,7 @@ public class VelocityMoveProvider : LocomotionProvider
     var speed = CanSprint ? sprintSpeed : walkSpeed;
     var translation = rotation * inputMoveNormalized * (speed * Time.deltaTime);
 
-    var translationInWorldSpace = rigTransform.TransformDirection(translation);
-
-    return translationInWorldSpace;
+    return rigTransform.TransformDirection(translation);
   }
 
   /// <summary>

@@ -380,15 +380,15 @@ namespace Interaction
         {
             BsonMapper mapper = BsonMapper.Global;
 
-            IsHoverable    = (bool) data["IsHoverable"];
-            IsSelectable   = (bool) data["IsSelectable"];
-            SetCollision((bool)data["collisionEnabled"]);
-            SetPhysics((bool) data["physicsEnabled"]);
-            SetVisible((bool) data["isVisible"]);
+            IsHoverable    = data["IsHoverable"];
+            IsSelectable   = data["IsSelectable"];
+            SetCollision(data["collisionEnabled"]);
+            SetPhysics(data["physicsEnabled"]);
+            SetVisible(data["isVisible"]);
             
             if (data.TryGetValue("lockedInteractor", out BsonValue lockedInteractorId))
                 lockedInteractor =PersistentObject.GetInstance(lockedInteractorId).GetComponent<XRBaseInteractor>();
-            Rigidbody.velocity = (Vector3) mapper.Deserialize<Position>(data["velocity"]);
+            Rigidbody.velocity = mapper.Deserialize<Position>(data["velocity"]);
         }
 
 

@@ -51,8 +51,7 @@ namespace Persistence {
         #region Public Methods
 
         public bool SavePresentAt(int index) {
-            var path = SavePath(index);
-            return File.Exists(path);
+            return File.Exists(SavePath(index));
         }
 
         public void DeleteSave(int index) {
