@@ -240,6 +240,6 @@ public class Movement : MonoBehaviour
       Gizmos.DrawWireSphere(transform.position + Vector3.up * (collider.radius * 0.95f - 0.01f), collider.radius * 0.95f);
     }
   }
-}
 
-#endregion
+  #endregion
+}

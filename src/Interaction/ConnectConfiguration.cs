@@ -36,9 +36,6 @@ namespace Interaction
     [SerializeField]
     bool enablePreprocessing;
 
-    #endregion
-    #region Fields
-
     public static ConnectConfiguration Default;
 
     #endregion
@@ -52,9 +49,6 @@ namespace Interaction
       else ApplyMotion(joint);
     }
 
-    #endregion
-    #region Methods
-
     public void Apply(ConfigurableJoint joint)
     {
       ApplyMotion(joint);
@@ -65,9 +59,6 @@ namespace Interaction
       joint.enableCollision = enableCollision;
       joint.enablePreprocessing = enablePreprocessing;
     }
-
-    #endregion
-    #region Methods
 
     static void ApplyMotion(ConfigurableJoint joint)
     {

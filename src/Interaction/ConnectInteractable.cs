@@ -31,9 +31,6 @@ namespace Interaction
       Disconnect();
     }
 
-    #endregion
-    #region Methods
-
     private void Connect(XRBaseInteractor interactor)
     {
       if (joint) Disconnect();
